@@ -92,6 +92,8 @@ public class HUD: MonoBehaviour
 		// during this loop.
 		for(int i = 0, n = m_textRoot.childCount; i < n; i++)
 		{
+			// Switched off at once, so the old buttons leave the button chain before new ones link.
+			m_textRoot.GetChild(i).gameObject.SetActive(false);
 			Destroy(m_textRoot.GetChild(i).gameObject);
 		}
 	}
@@ -150,7 +152,7 @@ public class HUD: MonoBehaviour
 		// never push the text down.
 		if(offset * offset < 0.001f) return;
 
-		s_active.m_offset += s_active.m_newLineOffset;
+		s_active.m_offset -= s_active.m_newLineOffset;
 		s_active.m_nextDelay += s_active.m_newLineDelay;
 	}
 

@@ -98,7 +98,7 @@ public class Music : MonoBehaviour {
 	}
 	public static void CycleVolume () {
 		// Steps cycle 0..10 and wrap, so 10 goes to 0, which GetVolume shows as OFF.
-		int v = (PlayerPrefs.GetInt( "music" ) + 1) % 11;
+		int v = (PlayerPrefs.GetInt( "music", 2 ) + 1) % 11;
 		PlayerPrefs.SetInt( "music", v );
 		AudioSource audio = s_active ? s_active.m_audio : null;
 		if( audio ) {
