@@ -31,10 +31,14 @@ public static class Program
 		List<KeyCode> held = new List<KeyCode>();
 		while (!Engine.quitRequested)
 		{
-			if (busy == 0)
+			if (busy == 0 && held.Count > 0)
 			{
+				// Keys go up for a frame before the next command, so two presses stay two.
 				foreach (KeyCode key in held) Input.SetKey(key, false);
 				held.Clear();
+			}
+			else if (busy == 0)
+			{
 				if (lines.IsCompleted) break;
 				if (lines.TryTake(out string line))
 				{

@@ -196,19 +196,8 @@ namespace Steamworks {
 				return string.IsNullOrEmpty(path) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "steam-standin", "user.json") : path;
 			}
 		}
-		/// <summary>ProjectSettings/file in the first folder up from the working directory, then from the program's.</summary>
-		static string FindSettings(string file) {
-			foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
-				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
-					string path = Path.Combine(d.FullName, "ProjectSettings", file);
-					if (File.Exists(path)) return path;
-				}
-			return null;
-		}
 		internal static bool Load() {
-			string app = FindSettings("SteamApp.json");
-			if (app == null) { UnityEngine.Debug.Log("Steamworks stand-in: ProjectSettings/SteamApp.json not found"); return false; }
-			s_app = JsonSerializer.Deserialize<App>(File.ReadAllText(app), s_json);
+			s_app = JsonSerializer.Deserialize<App>(File.ReadAllText(UnityEngine.Engine.Settings("SteamApp.json")), s_json);
 			string path = FilePath;
 			s_user = File.Exists(path) ? JsonSerializer.Deserialize<User>(File.ReadAllText(path), s_json) : new User();
 			foreach (string name in s_app.leaderboards) if (Handle(name) == 0) s_user.leaderboards.Add(new Board { name = name });

@@ -22,7 +22,7 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		class Axis { public string name; public string[] positive = new string[0], negative = new string[0]; }
+		class Axis { public string name = string.Empty; public string[] positive = new string[0], negative = new string[0]; }
 		static Dictionary<string, Axis> s_axes;
 		static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>();
 		static string s_typed = string.Empty;
