@@ -127,6 +127,7 @@ namespace UnityEngine
 		/// <summary>Nothing is rendered: a blank 1x1 image is written.</summary>
 		public static void CaptureScreenshot(string filename)
 		{
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filename)));
 			File.WriteAllBytes(filename, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGNgAAAAAgABSK+kcQAAAABJRU5ErkJggg=="));
 		}
 	}
