@@ -106,8 +106,8 @@ public static class Scene
 		Bullet bullet = Obj("Bullet", prefabs.transform).AddComponent<Bullet>();
 		bullet.m_speed = bullet.m_range = 300;
 		bullet.m_force = 0;
-		bullet.m_mesh = Obj("Mesh", bullet.transform).gameObject;
-		bullet.m_impact = Obj("Impact", bullet.transform, false).gameObject;
+		bullet.m_mesh = Obj("Mesh", bullet.transform);
+		bullet.m_impact = Obj("Impact", bullet.transform, false);
 
 		GameObject cameraGO = Obj("Main Camera");
 		cameraGO.tag = "MainCamera";

@@ -47,9 +47,7 @@ namespace UnityEngine
 		public int layer;
 		public string tag = "Untagged";
 		public Transform transform { get; }
-		public GameObject gameObject { get { return this; } }
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -84,7 +82,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return m_gameObject; } }
 		public Transform transform { get { return m_gameObject.transform; } }
 		public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
-		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
 
 		public T GetComponent<T>()
 		{
@@ -131,7 +128,6 @@ namespace UnityEngine
 			if (routine.MoveNext()) Engine.s_coroutines.Add(co);
 			return co;
 		}
-		public void StopAllCoroutines() { Engine.s_coroutines.RemoveAll(c => c.m_owner == this); }
 	}
 
 	public class Transform : Component
@@ -141,7 +137,7 @@ namespace UnityEngine
 		Transform m_parent;
 		internal readonly List<Transform> m_children = new List<Transform>();
 
-		public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
+		public Transform parent { get { return m_parent; } }
 		public Transform root { get { return m_parent == null ? this : m_parent.root; } }
 		public int childCount { get { return m_children.Count; } }
 		public Transform GetChild(int index) { return m_children[index]; }
@@ -169,7 +165,6 @@ namespace UnityEngine
 		public Vector3 InverseTransformPoint(Vector3 p) { return Quaternion.Inverse(rotation) * (p - position); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformVector(Vector3 v) { return Quaternion.Inverse(rotation) * v; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 		public void SetParent(Transform newParent, bool worldPositionStays)
@@ -189,7 +184,6 @@ namespace UnityEngine
 		public static float time, deltaTime, unscaledTime, unscaledDeltaTime, fixedDeltaTime = 0.02f;
 		static float s_timeScale = 1;
 		public static float timeScale { get { return s_timeScale; } set { s_timeScale = Mathf.Max(0, value); } }
-		public static int frameCount { get { return Engine.frameCount; } }
 	}
 
 	/// <summary>
@@ -207,7 +201,7 @@ namespace UnityEngine
 		static float s_fixedTime;
 		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 
-		public static int frameCount { get; private set; }
+		internal static int frameCount { get; private set; }
 		public static bool quitRequested { get; internal set; }
 		/// <summary>Fired after physics in each fixed step; the physics stand-in hooks here.</summary>
 		internal static Action<float> s_simulate;
