@@ -106,6 +106,7 @@ public static class Scene
 		Bullet bullet = Obj("Bullet", prefabs.transform).AddComponent<Bullet>();
 		bullet.m_speed = bullet.m_range = 300;
 		bullet.m_force = 0;
+		bullet.m_radius = 0.5f;
 		bullet.m_mesh = Obj("Mesh", bullet.transform);
 		bullet.m_impact = Obj("Impact", bullet.transform, false);
 

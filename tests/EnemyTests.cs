@@ -46,6 +46,24 @@ public class EnemyTests
 	}
 
 	[Fact]
+	public void AJetAvoidsAnObstacleFromEnteringItUntilLeavingIt()
+	{
+		using Harness game = new Harness();
+		game.Title();
+		Harness.Hold(KeyCode.W, 10);
+		Assert.True(Harness.StepUntil(() => Harness.Find<AIAngel>() && Action(Harness.Find<AIAngel>()) != "takeoff", 300));
+		AIAngel jet = Harness.Find<AIAngel>();
+		GameObject rock = Obj("Rock", jet.position);
+		rock.AddComponent<BoxCollider>().isTrigger = true;
+		rock.SetActive(true);
+		Harness.Step(2);
+		Assert.Same(rock.transform, Harness.Get<Transform>(jet, "m_avoid"));
+		rock.transform.position += new Vector3(0, 0, 500);
+		Harness.Step(2);
+		Assert.Null(Harness.Get<Transform>(jet, "m_avoid"));
+	}
+
+	[Fact]
 	public void CapitalShipClosesInAndFiresInsideItsRangeWhileItsTurretTracksThePlayer()
 	{
 		using Harness game = new Harness();
