@@ -17,25 +17,6 @@ public class CombatTests
 		public override void Fired(BaseUnit shooter) { count++; }
 	}
 
-	static readonly List<GameObject> s_on = new List<GameObject>();
-
-	/// <summary>A component on a new inactive object, switched on by On() once its fields are set, as host/Scene.cs does.</summary>
-	static T Make<T>(string name, Component parent = null, float x = 0, float z = 0, int layer = 0) where T : Component, new()
-	{
-		GameObject go = new GameObject(name) { layer = layer };
-		go.SetActive(false);
-		if (parent) go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = new Vector3(x, 0, z);
-		s_on.Add(go);
-		return go.GetComponent<T>() ?? go.AddComponent<T>();
-	}
-
-	static void On()
-	{
-		foreach (GameObject go in s_on) go.SetActive(true);
-		s_on.Clear();
-	}
-
 	static Transform Prefabs()
 	{
 		GameObject go = new GameObject("Prefabs");
@@ -45,7 +26,7 @@ public class CombatTests
 
 	static Critical Part(BaseUnit unit, float health, int hullPoints = 1, Critical.RegenMode regen = Critical.RegenMode.normal)
 	{
-		Critical c = Make<Critical>("Part", unit, 0, 0, 9);
+		Critical c = Harness.Make<Critical>("Part", unit, 0, 0, 9);
 		c.gameObject.AddComponent<BoxCollider>().size = new Vector3(3, 2, 3);
 		c.m_unit = unit;
 		c.m_health = health;
@@ -86,11 +67,11 @@ public class CombatTests
 		typeof(Angel).GetField("m_fireDelay", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(angel, 1f);
 		Harness.Hold(KeyCode.Space, 10);
 		Assert.Equal(1, GameManager.shotsFired);
-		Weapon alt = Make<Weapon>("Alt", body);
+		Weapon alt = Harness.Make<Weapon>("Alt", body);
 		alt.m_unit = angel;
 		alt.m_projectile = body.m_weapon.m_projectile;
 		alt.m_firePos = body.m_weapon.m_firePos;
-		On();
+		Harness.On();
 		body.m_weaponAlt = alt;
 		Input.SetKey(KeyCode.Space, true);
 		Harness.Step(50);
@@ -108,31 +89,31 @@ public class CombatTests
 	public void ABeamAMissileAndAMineFiredFromAWeaponHitTheirTarget()
 	{
 		using Harness game = new Harness();
-		Angel shooter = Make<Angel>("Shooter");
-		Weapon weapon = Make<Weapon>("Gun", shooter);
+		Angel shooter = Harness.Make<Angel>("Shooter");
+		Weapon weapon = Harness.Make<Weapon>("Gun", shooter);
 		weapon.m_unit = shooter;
-		weapon.m_firePos = new[] { Make<Transform>("Muzzle", weapon, 0, 3) };
+		weapon.m_firePos = new[] { Harness.Make<Transform>("Muzzle", weapon, 0, 3) };
 		weapon.m_fullAuto = false;
 		weapon.m_fireRate = 0;
-		BaseUnit enemy = Make<BaseUnit>("Enemy", null, 0, 30);
+		BaseUnit enemy = Harness.Make<BaseUnit>("Enemy", null, 0, 30);
 		enemy.m_factionID = 1;
 		enemy.m_body = enemy.gameObject.AddComponent<Rigidbody>();
 		enemy.m_body.useGravity = false;
 		enemy.m_body.mass = 1e6f;
 		Critical hull = Part(enemy, 10);
 		Transform prefabs = Prefabs();
-		BulletBeam beam = Make<BulletBeam>("Beam", prefabs);
+		BulletBeam beam = Harness.Make<BulletBeam>("Beam", prefabs);
 		beam.m_beam = beam.gameObject.AddComponent<LineRenderer>();
-		Missile missile = Make<Missile>("Missile", prefabs);
+		Missile missile = Harness.Make<Missile>("Missile", prefabs);
 		missile.m_speed = missile.m_speedFinal = 30;
 		missile.m_lifetime = 3;
 		missile.m_rotation = missile.m_rotationFinal = 180;
-		Mine mine = Make<Mine>("Mine", prefabs);
+		Mine mine = Harness.Make<Mine>("Mine", prefabs);
 		mine.gameObject.AddComponent<BoxCollider>();
 		mine.m_body = mine.gameObject.AddComponent<Rigidbody>();
 		mine.m_body.useGravity = false;
 		mine.m_thrust = 20;
-		On();
+		Harness.On();
 
 		weapon.m_projectile = beam;
 		weapon.Fire();
@@ -158,19 +139,19 @@ public class CombatTests
 	public void AWreckedPartHidesAndPassesDamageOnAndItsWreckForwardsDamageAndDetaches()
 	{
 		using Harness game = new Harness();
-		Angel craft = Make<Angel>("Craft");
+		Angel craft = Harness.Make<Angel>("Craft");
 		craft.m_hull = 3;
 		Critical a = Part(craft, 1, 2), b = Part(craft, 4);
 		a.m_next = b;
-		Wreck wreck = Make<Wreck>("Wreck", craft);
-		s_on.Remove(wreck.gameObject);
+		Wreck wreck = Harness.Make<Wreck>("Wreck", craft);
+		Harness.s_on.Remove(wreck.gameObject);
 		wreck.m_unit = craft;
 		wreck.m_forwardDamageTo = new[] { b };
 		wreck.m_forwardDamage = 0.5f;
 		wreck.m_mass = 2;
 		wreck.m_detachDelay = 0.5f;
 		a.m_wreck = wreck.gameObject;
-		On();
+		Harness.On();
 		Assert.True(a.OnDamage(null, 2, 0));
 		Assert.True(!a.gameObject.activeSelf && wreck.gameObject.activeSelf && craft.m_hull == 1);
 		Assert.False(b.OnDamage(null, 1, 0));
@@ -187,9 +168,9 @@ public class CombatTests
 	public void PartsRegenerateByTheirMode()
 	{
 		using Harness game = new Harness();
-		Gunner unit = Make<Gunner>("Unit");
+		Gunner unit = Harness.Make<Gunner>("Unit");
 		Critical normal = Part(unit, 1), hold = Part(unit, 1, 1, Critical.RegenMode.onTriggerHold), shield = Part(unit, 1, 1, Critical.RegenMode.shield);
-		On();
+		Harness.On();
 		Harness.Step(10);
 		Assert.False(shield.OnDamage(null, 0.5f, 0));
 		Assert.True(normal.OnDamage(null, 0.5f, 0) && hold.OnDamage(null, 0.5f, 0));
@@ -226,13 +207,13 @@ public class CombatTests
 		Assert.True(jets[0].isRammed);
 		Assert.Equal(1, Harness.Get<int>(Harness.Find<GameManager>(), "m_rammed"));
 
-		Mine mine = Make<Mine>("Mine", null, 0, angel.position.z + 40, 9);
+		Mine mine = Harness.Make<Mine>("Mine", null, 0, angel.position.z + 40, 9);
 		mine.gameObject.AddComponent<BoxCollider>();
-		Missile missile = Make<Missile>("Missile", null, 0, angel.position.z + 60, 9);
+		Missile missile = Harness.Make<Missile>("Missile", null, 0, angel.position.z + 60, 9);
 		missile.gameObject.AddComponent<BoxCollider>();
 		missile.m_lifetime = 10;
 		missile.m_speed = missile.m_speedFinal = 0;
-		On();
+		Harness.On();
 		missile.Fired(jets[1]);
 		Input.SetKey(KeyCode.Space, true);
 		Assert.True(Harness.StepUntil(() => Harness.Get<bool>(mine, "m_destroyed") && Harness.Get<bool>(missile, "m_destroyed"), 120));
@@ -243,9 +224,9 @@ public class CombatTests
 	public void AWeaponFiresItsMagazinesThenReloadsAndASemiAutoFiresOncePerPull()
 	{
 		using Harness game = new Harness();
-		Gunner unit = Make<Gunner>("Unit");
-		Weapon auto = Make<Weapon>("Auto", unit), semi = Make<Weapon>("Semi", unit);
-		Shot shot = Make<Shot>("Shot", Prefabs());
+		Gunner unit = Harness.Make<Gunner>("Unit");
+		Weapon auto = Harness.Make<Weapon>("Auto", unit), semi = Harness.Make<Weapon>("Semi", unit);
+		Shot shot = Harness.Make<Shot>("Shot", Prefabs());
 		foreach (Weapon w in new[] { auto, semi })
 		{
 			w.m_unit = unit;
@@ -256,7 +237,7 @@ public class CombatTests
 			w.m_cycleRate = 0.5f;
 		}
 		semi.m_fullAuto = false;
-		On();
+		Harness.On();
 		Shot.count = 0;
 		int[] counts = new int[126];
 		for (int i = 0; i < counts.Length; i++)
@@ -280,15 +261,15 @@ public class CombatTests
 	public void TheBestEnemyHasTheHighestScoreThenIsNearerAndTheClosestIsInRange()
 	{
 		using Harness game = new Harness();
-		BaseUnit me = Make<BaseUnit>("Me"), far = Make<BaseUnit>("Far", null, 0, 50), near = Make<BaseUnit>("Near", null, 0, 30);
-		BaseUnit dead = Make<BaseUnit>("Dead", null, 0, 10), neutral = Make<BaseUnit>("Neutral", null, 0, 5), ally = Make<BaseUnit>("Ally", null, 0, 5);
+		BaseUnit me = Harness.Make<BaseUnit>("Me"), far = Harness.Make<BaseUnit>("Far", null, 0, 50), near = Harness.Make<BaseUnit>("Near", null, 0, 30);
+		BaseUnit dead = Harness.Make<BaseUnit>("Dead", null, 0, 10), neutral = Harness.Make<BaseUnit>("Neutral", null, 0, 5), ally = Harness.Make<BaseUnit>("Ally", null, 0, 5);
 		far.m_factionID = near.m_factionID = dead.m_factionID = 1;
 		neutral.m_factionID = -1;
 		far.m_score = 3;
 		near.m_score = 2;
 		dead.m_score = neutral.m_score = ally.m_score = 9;
 		dead.m_hull = 0;
-		On();
+		Harness.On();
 		Assert.Same(far, me.GetBestEnemy());
 		far.m_score = 2;
 		Assert.Same(near, me.GetBestEnemy());

@@ -3,15 +3,6 @@ using Xunit;
 
 public class FlightTests
 {
-	/// <summary>A component on a new inactive object, for the test to set up and switch on.</summary>
-	static T Make<T>(string name, Component parent) where T : Component, new()
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		if (parent) go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<T>();
-	}
-
 	[Fact]
 	public void KeysSteerAndThrustTheCraftAndTheLevelSpringHoldsItAtZero()
 	{
@@ -65,14 +56,14 @@ public class FlightTests
 		AngelBody body = Harness.Find<AngelBody>();
 		AIAngel[] jets = Harness.FindAll<AIAngel>();
 		jets[0].m_weapon = jets[1].m_weapon = null;
-		body.m_repairSprite = Make<HUDSprite>("Repair", body);
+		body.m_repairSprite = Harness.Make<HUDSprite>("Repair", body);
 		Assert.True(body.m_critical.OnDamage(null, 1, 0));
 		Harness.Step(2);
 		Assert.True(body.m_repairSprite.active);
 		Harness.Step(300);
 		Assert.False(body.m_repairSprite.active);
 
-		EnergyCore core = Make<EnergyCore>("Core", jets[1]);
+		EnergyCore core = Harness.Make<EnergyCore>("Core", jets[1]);
 		core.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 		core.gameObject.SetActive(true);
 		Assert.Null(core.transform.parent);
@@ -80,10 +71,10 @@ public class FlightTests
 		core.transform.position = angel.position;
 		Assert.True(Harness.StepUntil(() => !core, 5));
 
-		AngelUpgrade pickup = Make<AngelUpgrade>("Pickup", null);
+		AngelUpgrade pickup = Harness.Make<AngelUpgrade>("Pickup", null);
 		pickup.transform.position = angel.position + angel.forward * 40;
 		pickup.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-		AngelBody better = Make<AngelBody>("Better", null);
+		AngelBody better = Harness.Make<AngelBody>("Better", null);
 		better.m_ID = 2;
 		better.m_hull = 5;
 		better.m_drag = 2;
@@ -103,7 +94,7 @@ public class FlightTests
 		Assert.True(!pickup.gameObject.activeSelf && !body.gameObject.activeSelf);
 		Assert.Equal(5, angel.m_hull);
 		Assert.Equal(2, angel.m_body.drag);
-		AngelBody lower = Make<AngelBody>("Lower", angel);
+		AngelBody lower = Harness.Make<AngelBody>("Lower", angel);
 		lower.m_ID = 1;
 		lower.gameObject.SetActive(true);
 		Assert.False(lower.gameObject.activeSelf);

@@ -24,6 +24,7 @@ public class Harness : IDisposable
 		Environment.SetEnvironmentVariable("STEAM_STANDIN_FILE", Path.Combine(dir, "steam.json"));
 		Steamworks.SteamAPI.simulateNotRunning = false;
 		Engine.Reset();
+		s_on.Clear();
 		Scene.serverURL = string.Empty;
 	}
 
@@ -66,6 +67,25 @@ public class Harness : IDisposable
 		Step(frames);
 		Input.SetKey(key, false);
 		Step();
+	}
+
+	internal static readonly List<GameObject> s_on = new List<GameObject>();
+
+	/// <summary>A component on a new inactive object, switched on by On() once its fields are set, as host/Scene.cs does.</summary>
+	public static T Make<T>(string name, Component parent = null, float x = 0, float z = 0, int layer = 0) where T : Component, new()
+	{
+		GameObject go = new GameObject(name) { layer = layer };
+		go.SetActive(false);
+		if (parent) go.transform.SetParent(parent.transform, false);
+		go.transform.localPosition = new Vector3(x, 0, z);
+		s_on.Add(go);
+		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+
+	public static void On()
+	{
+		foreach (GameObject go in s_on) go.SetActive(true);
+		s_on.Clear();
 	}
 
 	public static bool Shows(string text) { return Program.ScreenLines().Any(l => l.Contains(text)); }

@@ -5,13 +5,6 @@ using Xunit;
 
 public class HudTests
 {
-	static T Part<T>() where T : Component, new()
-	{
-		GameObject go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		return go.AddComponent<T>();
-	}
-
 	[Fact]
 	public void HudLinesSlideInOneAfterAnotherBlinkFadeAndExpire()
 	{
@@ -82,7 +75,7 @@ public class HudTests
 		game.Title();
 		game.Launch();
 		BaseUnit client = BaseUnit.client, jet = Harness.Find<AIAngel>();
-		HUD3DTarget marker = Part<HUD3DTarget>();
+		HUD3DTarget marker = Harness.Make<HUD3DTarget>(typeof(HUD3DTarget).Name);
 		marker.m_target = jet.transform;
 		marker.m_sprite = new GameObject("Sprite");
 		marker.m_sprite.SetActive(false);
@@ -114,7 +107,7 @@ public class HudTests
 	public void BoardInputTimerAndSpriteShowTheirText()
 	{
 		using Harness game = new Harness();
-		HUDBoard board = Part<HUDBoard>();
+		HUDBoard board = Harness.Make<HUDBoard>(typeof(HUDBoard).Name);
 		board.m_root = new GameObject("Root").transform;
 		board.m_player = new GameObject("Row");
 		board.m_player.SetActive(false);
@@ -134,7 +127,7 @@ public class HudTests
 		Harness.Step();
 		Assert.Equal(0, board.m_root.childCount);
 
-		HUDTextInput input = Part<HUDTextInput>();
+		HUDTextInput input = Harness.Make<HUDTextInput>(typeof(HUDTextInput).Name);
 		input.m_text = input.gameObject.AddComponent<TextMesh>();
 		input.m_onEdited = new StringEvent();
 		string edited = null;
@@ -151,7 +144,7 @@ public class HudTests
 		Assert.Equal("a", edited);
 		Assert.False(input.gameObject.activeSelf);
 
-		HUDTimer timer = Part<HUDTimer>();
+		HUDTimer timer = Harness.Make<HUDTimer>(typeof(HUDTimer).Name);
 		timer.m_text = timer.gameObject.AddComponent<TextMesh>();
 		timer.m_endTime = Time.unscaledTime + 3725.4f;
 		timer.gameObject.SetActive(true);
@@ -160,7 +153,7 @@ public class HudTests
 		Harness.Step(60);
 		Assert.Equal("01:02:04", timer.m_text.text);
 
-		HUDSprite sprite = Part<HUDSprite>();
+		HUDSprite sprite = Harness.Make<HUDSprite>(typeof(HUDSprite).Name);
 		sprite.m_meshFilter = sprite.gameObject.AddComponent<MeshFilter>();
 		sprite.m_frames = new[] { new Mesh(), new Mesh(), new Mesh() };
 		sprite.gameObject.SetActive(true);
