@@ -990,6 +990,7 @@ public class GameManager
 		HUD.PrintBig( "RESUME [ESC]" ).MakeButton( delegate() { ShowGame(); } );
 		HUD.PrintBig( "CONTROLS" ).MakeButton( delegate() { ShowControls(); } );
 		HUD.PrintBig( "OPTIONS" ).MakeButton( delegate() { ShowOptions(); } );
+		HUD.PrintBig( "RANKING" ).MakeButton( delegate() { StartCoroutine( ShowRanking() ); } );
 		HUD.PrintBig( "CREDITS" ).MakeButton( delegate() { ShowCredits(); } );
 		
 		if ( !Application.isWebPlayer && !Application.isEditor )

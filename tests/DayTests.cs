@@ -142,6 +142,25 @@ public class DayTests
 		Assert.Equal(new[] { 5, 300 }, ranking.GetProperty("details").EnumerateArray().Select(d => d.GetInt32()));
 	}
 
+	/// <summary>The MENU's RANKING shows the board's rows, none before a new day has put the user on it.</summary>
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void RankingShowsTheBoardAndGoesBackToTheMenu(bool newDay)
+	{
+		using Harness game = new Harness();
+		if (newDay)
+			Seed(game, $"'statsVersion':3,'dayID':{Today - 1},'dayEndTime':{Today * 86400},'dayGameVersion':101,'dayKills':2,'kills':0", Board("day" + (Today - 1), 1));
+		game.Title();
+		Harness.Hold(KeyCode.Escape);
+		foreach (KeyCode key in new[] { KeyCode.S, KeyCode.S, KeyCode.S, KeyCode.Space }) { Harness.Step(60); Harness.Hold(key); }
+		Assert.True(Harness.StepUntil(() => Harness.Shows("MENU  @"), 120, 2), Screen);
+		Harness.Step(60);
+		Assert.Equal(newDay ? new[] { "#1 " + Environment.UserName.ToUpper() + "  RANK 100", "1 DAY | 2 KILLS", "MENU" } : new[] { "MENU" }, Program.ScreenLines().Select(l => l.Split("  @")[0]));
+		Harness.Hold(KeyCode.Space);
+		Assert.True(Sees("RESUME [ESC]"), Screen);
+	}
+
 	[Theory]
 	[InlineData(1, 100)]
 	[InlineData(2, 25)]

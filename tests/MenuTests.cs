@@ -38,7 +38,7 @@ public class MenuTests
 		// Fire before the buttons have slid in does nothing.
 		Harness.Hold(KeyCode.Escape);
 		Press(KeyCode.Space);
-		Assert.Equal(new[] { "MENU", "RESUME [ESC]", "CONTROLS", "OPTIONS", "CREDITS", "QUIT" }, Rows());
+		Assert.Equal(new[] { "MENU", "RESUME [ESC]", "CONTROLS", "OPTIONS", "RANKING", "CREDITS", "QUIT" }, Rows());
 		Press(KeyCode.DownArrow, KeyCode.Space);
 		Assert.True(Harness.Shows("KEYBOARD"));
 		Press(KeyCode.Space);
@@ -51,7 +51,7 @@ public class MenuTests
 		Press(KeyCode.Escape);
 		Assert.True(Harness.Shows("VERSION"));
 		Press(KeyCode.Escape);
-		Press(KeyCode.S, KeyCode.S, KeyCode.S, KeyCode.UpArrow, KeyCode.S, KeyCode.S, KeyCode.Space);
+		Press(KeyCode.S, KeyCode.S, KeyCode.S, KeyCode.UpArrow, KeyCode.S, KeyCode.S, KeyCode.S, KeyCode.Space);
 		Assert.True(Engine.quitRequested);
 	}
 
