@@ -152,11 +152,11 @@ public class DayTests
 		if (newDay)
 			Seed(game, $"'statsVersion':3,'dayID':{Today - 1},'dayEndTime':{Today * 86400},'dayGameVersion':101,'dayKills':2,'kills':0", Board("day" + (Today - 1), 1));
 		game.Title();
-		Harness.Hold(KeyCode.Escape);
-		foreach (KeyCode key in new[] { KeyCode.S, KeyCode.S, KeyCode.S, KeyCode.Space }) { Harness.Step(60); Harness.Hold(key); }
+		MenuTests.Press(KeyCode.Escape);
+		MenuTests.Press(KeyCode.S, KeyCode.S, KeyCode.S, KeyCode.Space);
 		Assert.True(Harness.StepUntil(() => Harness.Shows("MENU  @"), 120, 2), Screen);
 		Harness.Step(60);
-		Assert.Equal(newDay ? new[] { "#1 " + Environment.UserName.ToUpper() + "  RANK 100", "1 DAY | 2 KILLS", "MENU" } : new[] { "MENU" }, Program.ScreenLines().Select(l => l.Split("  @")[0]));
+		Assert.Equal(newDay ? new[] { "#1 " + Environment.UserName.ToUpper() + "  RANK 100", "1 DAY | 2 KILLS", "MENU" } : new[] { "MENU" }, MenuTests.Rows());
 		Harness.Hold(KeyCode.Space);
 		Assert.True(Sees("RESUME [ESC]"), Screen);
 	}

@@ -5,9 +5,9 @@ using Xunit;
 
 public class MenuTests
 {
-	static string[] Rows() { return Program.ScreenLines().Select(l => l.Split("  @")[0]).ToArray(); }
+	internal static string[] Rows() { return Program.ScreenLines().Select(l => l.Split("  @")[0]).ToArray(); }
 
-	static void Press(params KeyCode[] keys)
+	internal static void Press(params KeyCode[] keys)
 	{
 		foreach (KeyCode key in keys) Harness.Hold(key);
 		Harness.Step(120);
