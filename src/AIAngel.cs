@@ -68,8 +68,8 @@ public class AIAngel : BaseUnit
     {
         get
         {
-            // Throws if there is no target; the setter ignores writes.
-            return m_target.critical;
+            // No lock without a target; the setter ignores writes.
+            return m_target ? m_target.critical : null;
         }
         set
         {

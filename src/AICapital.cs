@@ -39,8 +39,8 @@ public class AICapital : BaseUnit
     {
         get
         {
-            // Throws if there is no target; writes are ignored.
-            return m_target.critical;
+            // No lock without a target; writes are ignored.
+            return m_target ? m_target.critical : null;
         }
         set
         {

@@ -31,8 +31,8 @@ public class Angel : BaseUnit
     private const float MIN_TARGET_DOT = 0.9f;
     private const float MAX_TARGET_DISTSQ = 250f * 250f;
     private static int s_bestScore = 0;
-    private static float s_bestDot;
-    private static float s_bestDistSq;
+    private static float s_bestDot = MIN_TARGET_DOT;
+    private static float s_bestDistSq = MAX_TARGET_DISTSQ;
     private static IDamageable s_best;
 
     public override bool isInvulnerable { get { return m_invulnerableTime > Time.time; } }

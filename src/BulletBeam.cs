@@ -49,6 +49,11 @@ public class BulletBeam : BaseProjectile
 						if (this.m_shakeOnImpact.Length > 0)
 							CamController.Shake(this.m_shakeOnImpact);
 					}
+					else
+					{
+						Destroy(this.gameObject, 1.0f);
+						this.m_destroyed = true;
+					}
 				}
 				else
 				{
@@ -63,8 +68,8 @@ public class BulletBeam : BaseProjectile
 	}
 
 	/// <summary>
-	/// A counted hit reaches this state through Impact; a hit that does not count never sets
-	/// m_destroyed, so no beam is drawn for it.
+	/// A counted hit reaches this state through Impact; a hit that does not count enters it at
+	/// once, so the beam is drawn up to the ally.
 	/// </summary>
 	public override void OnUpdateDestroyed()
 	{

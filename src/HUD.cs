@@ -132,7 +132,7 @@ public class HUD: MonoBehaviour
 		m_textRoot.localPosition = lpos;
 
 		// Lines stack toward negative Z; for example, two lines of height 2 leave the offset at -4
-		// and the root at +2.
+		// and the root at +1.
 		m_offset -= elem.height;
 		m_nextDelay += elem.m_transitionTime;
 		

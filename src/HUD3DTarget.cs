@@ -40,12 +40,12 @@ public class HUD3DTarget: MonoBehaviour
 		if(dlen > 0.001f) { dist /= dlen; }
 
 		// Showing and hiding use two thresholds, so a target near one distance does not flicker on
-		// and off.
-		if(!m_sprite.activeSelf && dlen > m_rangeShow)
+		// and off; a target in view hides it.
+		if(!m_sprite.activeSelf && dlen > m_rangeShow && !CamController.InFrustum(tpos))
 		{
 			m_sprite.SetActive(true);
 		}
-		else if(CamController.InFrustum(tpos))
+		else if(dlen < m_rangeHide || CamController.InFrustum(tpos))
 		{
 			m_sprite.SetActive(false);
 		}

@@ -283,7 +283,7 @@ public class SteamInterface : MonoBehaviour {
 	}
 	private void NumberOfCurrentPlayers ( NumberOfCurrentPlayers_t pCallback, bool bIOFailure ) {
 		Debug.Log( "[" + NumberOfCurrentPlayers_t.k_iCallback + " - NumberOfCurrentPlayers] - " + pCallback.m_bSuccess + " -- " + pCallback.m_cPlayers );
-		this.m_activePlayers = pCallback.m_cPlayers;
+		if( (pCallback.m_bSuccess == 1) && !bIOFailure ) this.m_activePlayers = pCallback.m_cPlayers;
 	}
 	private void LeaderboardFindResult ( LeaderboardFindResult_t pCallback, bool bIOFailure ) {
 		// A board whose name is already cached is not added again.
@@ -319,7 +319,7 @@ public class SteamInterface : MonoBehaviour {
 				if( SteamUserStats.GetDownloadedLeaderboardEntry( pCallback.m_hSteamLeaderboardEntries, i, out scoreUser, score.details, score.details.Length ) ) {
 					score.position = scoreUser.m_nGlobalRank;
 					score.score = scoreUser.m_nScore;
-					score.detailsCount = scoreUser.m_cDetails;
+					score.detailsCount = Mathf.Min( scoreUser.m_cDetails, score.details.Length );
 					score.playerID = (ulong)scoreUser.m_steamIDUser;
 					m_scores.Add( score );
 					// Requests persona data so GetUserName(userID) can resolve these players.

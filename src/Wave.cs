@@ -112,7 +112,7 @@ public class Wave : MonoBehaviour
     {
 		// The score is copied before the old wave is disabled, and its pending invokes are
 		// cancelled so it cannot spawn after the handover.
-		if (s_active) {
+		if (s_active && s_active != this) {
 			score = s_active.score;
 			s_active.CancelInvoke ();
 			s_active.gameObject.SetActive (false);

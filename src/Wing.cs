@@ -76,8 +76,8 @@ public class Wing : MonoBehaviour
         {
             Transform child = transform.GetChild(i);
             GameObject unitGO = Instantiate(child.gameObject, 
-                position + look * child.position, 
-                Quaternion.LookRotation(look * child.forward)) as GameObject;
+                position + look * child.localPosition, 
+                Quaternion.LookRotation(look * (child.localRotation * Vector3.forward))) as GameObject;
 
 
 			if (unitGO) {

@@ -43,6 +43,8 @@ public class EnemyTests
 		Assert.True(Harness.StepUntil(() => Action(jet) == "escape", 600));
 		Critical craft = Harness.Find<AngelBody>().m_critical;
 		Assert.True(Harness.StepUntil(() => Harness.Get<float>(craft, "m_health") < 3, 3000));
+		jet.m_target = null;
+		Assert.Null(jet.targetLock);
 	}
 
 	[Fact]
@@ -96,6 +98,8 @@ public class EnemyTests
 		Assert.True(Harness.StepUntil(() => Harness.FindAll<Bullet>().Length > 0, 600));
 		Assert.InRange((ship.transform.position - player.position).magnitude, 60, 100);
 		Assert.True(ship.transform.position.z < start - 100);
+		capital.m_target = null;
+		Assert.Null(capital.targetLock);
 	}
 
 	[Fact]

@@ -90,6 +90,9 @@ public class HudTests
 		jet.transform.position = client.position + new Vector3(0, 0, 10);
 		Harness.Step();
 		Assert.False(marker.m_sprite.activeSelf || arrow.enabled);
+		jet.transform.position = client.position + new Vector3(0, -300, 0);
+		Harness.Step();
+		Assert.False(marker.m_sprite.activeSelf); // far but in view
 		ClientControls.ShowText("HINT", "LABEL");
 		Harness.Step();
 		Assert.True(Harness.Shows("HINT") && Harness.Shows("LABEL"));

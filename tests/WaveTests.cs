@@ -56,6 +56,24 @@ public class WaveTests
 		Assert.Equal(2, Jets());
 	}
 
+	[Fact]
+	public void AWaveTargetingItselfRunsAgainAndAWingAwayFromTheOriginSpawnsAheadOfThePlayer()
+	{
+		using Harness game = new Harness();
+		game.Title();
+		WaveSimple wave = NewWave<WaveSimple>(Wave.FireTarget.waitForTime);
+		wave.m_target = wave.gameObject;
+		wave.m_wings = new[] { NewWing(1) };
+		wave.m_wings[0].transform.position = new Vector3(500, 0, 0);
+		BaseUnit player = Run(wave.gameObject);
+		Harness.Step(55);
+		BaseUnit jet = Harness.FindAll<BaseUnit>().Single(u => u.m_label == "JET");
+		Assert.InRange((jet.position - player.position).magnitude, 60, 100);
+		Harness.Step(400);
+		Assert.True(wave.gameObject.activeSelf && wave == Wave.active);
+		Assert.Equal(2, Jets());
+	}
+
 	[Theory]
 	[InlineData(Wave.FireTarget.waitForTime, true, false)]
 	[InlineData(Wave.FireTarget.waitForTime, false, true)]
