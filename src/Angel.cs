@@ -108,11 +108,11 @@ public class Angel : BaseUnit
         {
             dir /= dist;
             // Bearing as a fraction of half a turn, from -1 to 1.
-            float test = (Mathf.Atan2(dir.x, dir.z) / Mathf.PI);
+            float bearing = (Mathf.Atan2(dir.x, dir.z) / Mathf.PI);
 
             // Beyond a quarter of that range, 45 degrees, steering saturates to full; inside it is
             // proportional to bearing times angular drag.
-            m_steer = Mathf.Clamp(test * test > 0.0625f ? Mathf.Sign(test) : test * angularDrag, -1f, 1f);
+            m_steer = Mathf.Clamp(bearing * bearing > 0.0625f ? Mathf.Sign(bearing) : bearing * angularDrag, -1f, 1f);
         }
         else
         {

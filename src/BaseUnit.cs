@@ -161,16 +161,16 @@ public class BaseUnit : MonoBehaviour
 	{
 		// Comparing squared distances avoids a square root; only units strictly inside range
 		// count.
-		float clostestDistance = range * range;
+		float closestDistance = range * range;
 		BaseUnit closest = null;
 		foreach (BaseUnit unit in FindObjectsOfType<BaseUnit>())
 		{
 			if (unit.m_factionID == this.m_factionID || unit.m_factionID < 0 || unit.isDead)
 				continue;
 			float distance = (unit.position - from).sqrMagnitude;
-			if (distance < clostestDistance)
+			if (distance < closestDistance)
 			{
-				clostestDistance = distance;
+				closestDistance = distance;
 				closest = unit;
 			}
 		}

@@ -57,10 +57,10 @@ public class Mine: BaseProjectile, IDamageable
 		if(m_target != null && !m_target.Equals(null) && m_thrustStop > Time.time)
 		{
 			Vector3 velocity = m_body.velocity;
-			Vector3 vento = m_target.GetCenter() - trans.position;
+			Vector3 toTarget = m_target.GetCenter() - trans.position;
 			
 			// Damped push to target, not drag as a fluid
-			Vector3 force = (vento.normalized - velocity.normalized * m_velocityDamp).normalized * m_thrust * Time.deltaTime;
+			Vector3 force = (toTarget.normalized - velocity.normalized * m_velocityDamp).normalized * m_thrust * Time.deltaTime;
 			m_body.AddForce(force, ForceMode.VelocityChange);
 		}
 		

@@ -289,14 +289,14 @@ public class SteamInterface : MonoBehaviour {
 		// A board whose name is already cached is not added again.
 		if( pCallback.m_bLeaderboardFound != 0 ) {
 			string name = SteamUserStats.GetLeaderboardName( pCallback.m_hSteamLeaderboard );
-			bool contains = true;
+			bool isNew = true;
 			for( int i = 0, count = m_leaderboards.Count; i < count; i++ ) {
 				if( name == SteamUserStats.GetLeaderboardName(m_leaderboards[i]) ) {
-					contains = false;
+					isNew = false;
 					break;
 				}
 			}
-			if( contains ) {
+			if( isNew ) {
 				m_leaderboards.Add( pCallback.m_hSteamLeaderboard );
 				Debug.Log( name + " Leaderboard found and saved! - " + pCallback.m_hSteamLeaderboard );
 			}

@@ -111,13 +111,13 @@ public class WaveEndless : Wave
         HUD.Print("NEW WAVE");
 		for (int i = 0, n = m_count.Length; i < n; i++) {
             WaveCount count = m_count[i];
-            int count1 = count.count;
-            if (count1 < 1) {
+            int unitCount = count.count;
+            if (unitCount < 1) {
                 continue;
             }
-			HUD.PrintBig (string.Format (count1 > 1 ? "{0} {1}S" : "{0} {1}", count1, count.label));
+			HUD.PrintBig (string.Format (unitCount > 1 ? "{0} {1}S" : "{0} {1}", unitCount, count.label));
             labelCount++;
-            log += string.Format(count1 > 1 ? "{0} {1}S," : "{0} {1},", count1, count.label);
+            log += string.Format(unitCount > 1 ? "{0} {1}S," : "{0} {1},", unitCount, count.label);
         }
         // Fade time is one second per label line, at least 1.
         HUD.Fade(Mathf.Max(1, labelCount * 1f));

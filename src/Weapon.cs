@@ -129,9 +129,9 @@ public class Weapon : MonoBehaviour
 
 		if (m_fire && m_nextShot < 0.001f) {
 			Transform fireTrans = this.fireTrans;
-			bool activeN = fireTrans ? fireTrans.gameObject.activeInHierarchy : false;
+			bool muzzleActive = fireTrans ? fireTrans.gameObject.activeInHierarchy : false;
 
-			if (activeN) {
+			if (muzzleActive) {
 				Vector3 position = fireTrans.position;
 				Vector3 direction = fireTrans.forward;
 				if (m_lockCone > 0.001f) {
@@ -167,9 +167,9 @@ public class Weapon : MonoBehaviour
 				}
 			}
 		} else if (!m_fullAuto && !m_fire && m_lastShot + 0.1 < Time.time) {
-			float recoil = m_reload > 0.001f ? m_rounds / m_reload : 0;
+			float refillRate = m_reload > 0.001f ? m_rounds / m_reload : 0;
 			if (m_round > 0 && m_reload > 0.001f) {
-				if ((m_reloaded += recoil * Time.deltaTime) > 0.999f) {
+				if ((m_reloaded += refillRate * Time.deltaTime) > 0.999f) {
 					m_round--;
 					m_reloaded = 0;
 				}
