@@ -42,7 +42,7 @@ public class AngelBody : MonoBehaviour
 	/// Shared across every body instance, so score from earlier bodies still counts toward the next
 	/// "UPGRADE IN" notice.
 	/// </summary>
-	private static int s_notifyUpgrade;	// A non-instance static variable.
+	private static int s_notifyUpgrade;
 	public HUDSprite m_repairSprite;
 
 	public bool   m_firing;
@@ -144,15 +144,14 @@ public class AngelBody : MonoBehaviour
 	/// </summary>
 	public void OnScore(int scored, int scoredRaw)
 	{
-		int score = scoredRaw;
 		if (this.m_scoreLeftToUpgrade > 0)
 		{
-			this.m_scoreLeftToUpgrade -= score;
+			this.m_scoreLeftToUpgrade -= scoredRaw;
 			if (this.m_scoreLeftToUpgrade > 0)
 			{
 				// The notice shows on every score once 5 or fewer points remain, otherwise only
 				// after 5 or more points have piled up since the last notice.
-				if (this.m_scoreLeftToUpgrade <= 5 || (s_notifyUpgrade += score) >= 5)
+				if (this.m_scoreLeftToUpgrade <= 5 || (s_notifyUpgrade += scoredRaw) >= 5)
 				{
 					ClientControls.ShowText(this.m_scoreLeftToUpgrade.ToString("0"), "UPGRADE IN", false);
 					s_notifyUpgrade = 0;

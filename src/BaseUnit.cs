@@ -32,7 +32,7 @@ public class BaseUnit : MonoBehaviour
 	/// <summary>
 	/// m_hullMax is captured in OnStart, so this reads 0 before Start runs.
 	/// </summary>
-	public	float hullNormalized	{ get { return this.m_hullMax > 0 ? (float)this.m_hull / (float)this.m_hullMax : 0.0f; } }
+	public	float hullNormalized	{ get { return this.m_hullMax > 0 ? (float)this.m_hull / this.m_hullMax : 0.0f; } }
 	public virtual Vector3 position	{ get { return this.transform.position; } }
 	public virtual Vector3 forward	{ get { return this.transform.forward; } }
 	public	Quaternion rotation		{ get { return this.transform.rotation; } }

@@ -282,7 +282,7 @@ public class GameManager
 			{
 				// Drains the freeze charge over about 30 real seconds, so time winds down
 				// gradually after the run ends.
-				m_freezeTime = ( m_freezeTime -= Time.unscaledDeltaTime / 30.0f );
+				m_freezeTime -= Time.unscaledDeltaTime / 30.0f;
 				
 				if ( m_freezeTime < 0.001f )
 					m_freezeTime = 0;

@@ -142,11 +142,10 @@ public class InputController: MonoBehaviour
 			if(!isPlaying)
 			{
 				RaycastHit hit;
-				Ray hr = mr;
 				Vector3 hdist = vTarget - camTrans.position;
 				// This block runs only while not playing, so the UI layer mask is always the one
 				// used; the 25 extra units reach past the plane.
-				if(Physics.Raycast(hr, out hit, hdist.magnitude + 25, isPlaying? GameManager.bulletsLayerMask: GameManager.UILayerMask))
+				if(Physics.Raycast(mr, out hit, hdist.magnitude + 25, isPlaying? GameManager.bulletsLayerMask: GameManager.UILayerMask))
 				{
 					SetCursorCollider(hit.collider);
 					vTarget = hit.point;

@@ -124,7 +124,7 @@ public class SteamInterface : MonoBehaviour {
 	}
 	public static int ResetStat ( string name, int val ) {
 		// Set stat.
-		if( initialized && SteamUserStats.SetStat(name, (int)val) ) {
+		if( initialized && SteamUserStats.SetStat(name, val) ) {
 			return val;
 		}
 		return 0;

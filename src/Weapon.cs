@@ -135,8 +135,7 @@ public class Weapon : MonoBehaviour
 				Vector3 position = fireTrans.position;
 				Vector3 direction = fireTrans.forward;
 				if (m_lockCone > 0.001f) {
-					Vector3 dir = GetTargetPosition () - position;
-					Vector3 target = dir.normalized;
+					Vector3 target = (GetTargetPosition () - position).normalized;
 					// Aim assist bends the shot at most half the cone angle toward the target.
 					direction = Vector3.RotateTowards (direction, target, m_lockCone * 0.5f * Mathf.Deg2Rad, 0);
 				}
